@@ -435,15 +435,15 @@ namespace EeePlay
 					if (i <= 10)
 					{
 						// Indexes 0 to 10 become Butn01 to Butn11.
-						strtmp += string.Format("Butn{0:00}", (i + 1));
+						strtmp = string.Format("Butn{0:00}", (i + 1));
 					}
 					else if(i == 18)
 					{
 						// Index 18 is reported as Butn00.
-						strtmp += string.Format("Butn00");
+						strtmp = string.Format("Butn00");
 					}
 					else
-						strtmp = "";
+						continue;
 
 					sendMessage(strtmp);
 				}

@@ -89,6 +89,10 @@ namespace EeePlay.Tests
 				Assert.Equal("MSXY044005", movie.NextMessage());
 				Assert.Equal("MSLF03", movie.NextMessage());
 				Assert.Equal("Butn01", movie.NextMessage());
+				File.AppendAllText(movie.Device, "sample 0 0 0 0 1 12\n");
+				Assert.Equal("MSXY000000", movie.NextMessage());
+				Assert.Equal("Butn01", movie.NextMessage());
+				Assert.Equal("Butn02", movie.NextMessage());
 				File.AppendAllText(movie.Device, "sample 0 0 0 18\n");
 				Assert.Equal("MSXY000000", movie.NextMessage());
 				Assert.Equal("Butn00", movie.NextMessage());
