@@ -56,6 +56,8 @@ namespace EeePlay
 		byte bDeviceIndex = 2;
 
 		ASUSengineIO.DIJOYSTATE2 GMCData;
+		// Set by the ProgressChanged handler once it has sent the sample on.
+		AutoResetEvent sampleShown = new AutoResetEvent(false);
 		GMCMode bGMCMode;
 
 		private System.ComponentModel.IContainer components;
@@ -352,7 +354,7 @@ namespace EeePlay
 
 		/// <summary>
 		/// Polls the driver about every 20 ms until cancelled. ReportProgress hands each new sample
-		/// to the ProgressChanged handler.
+		/// to the ProgressChanged handler, and polling waits until the handler has sent it on.
 		/// </summary>
 		private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -374,6 +376,7 @@ namespace EeePlay
 					{
 						// report progress changed
 						backgroundWorker1.ReportProgress(0);
+						sampleShown.WaitOne();
 					}
 				}
 			}
@@ -383,6 +386,7 @@ namespace EeePlay
 		{
 			Display_RawData();
 			Display_Button();
+			sampleShown.Set();
 		}
 
 		private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
