@@ -79,11 +79,8 @@ namespace EeePlay
 		internal static extern Boolean Enable_GMC(Byte DeviceIndex);
 		[DllImport("ASUSengine.dll")]
 		internal static extern Boolean Disable_GMC();
-		/// <summary>
-		/// Despite the parameter name, this receives the number of devices found.
-		/// </summary>
 		[DllImport("ASUSengine.dll")]
-		internal static extern Boolean Get_Joystick_Count(ref Byte DeviceIndex);
+		internal static extern Boolean Get_Joystick_Count(ref Byte DeviceCount);
 		/// <summary>
 		/// A nonzero return means new data was written to pData and the two action words.
 		/// </summary>
