@@ -444,7 +444,7 @@ namespace EeePlay
 					else if(i == 18)
 					{
 						// Index 18 is reported as Butn00.
-						strtmp = string.Format("Butn00");
+						strtmp = "Butn00";
 					}
 					else
 						continue;
@@ -549,13 +549,13 @@ namespace EeePlay
 					// controller is already enabled.
 					Check_Dongle();
 					Enable_GMC();
-					args = string.Format("{0}", Set_Pointer_Mode());
+					args = Set_Pointer_Mode();
 					break;
                 case "CmdSetMotion":
-					args = string.Format("{0}", Set_Motion_Mode());
+					args = Set_Motion_Mode();
 					break;
                 case "CmdSetTilt":
-					args = string.Format("{0}", Set_Tilt_Mode());
+					args = Set_Tilt_Mode();
 					break;
 				case "CmdGetMode":
 					args = Get_Mode();
